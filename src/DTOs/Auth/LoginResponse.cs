@@ -1,0 +1,3 @@
+namespace RemoteWorkerMonitoringSystem.Server.DTOs.Auth;
+
+public record LoginResponse(string AccessToken, DateTime ExpiresAtUtc);

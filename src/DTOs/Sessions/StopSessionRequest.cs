@@ -1,0 +1,3 @@
+namespace RemoteWorkerMonitoringSystem.Server.DTOs.Sessions;
+
+public record StopSessionRequest(DateTime? StoppedAtUtc);

@@ -1,0 +1,5 @@
+using Microsoft.AspNetCore.Identity;
+
+namespace RemoteWorkerMonitoringSystem.Server.Models;
+
+public class ApplicationUser : IdentityUser;
