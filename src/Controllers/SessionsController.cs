@@ -89,9 +89,10 @@ public class SessionsController : ControllerBase
         }
 
         var now = DateTime.UtcNow;
-        // A supplied time with Unspecified kind is read as server-local by ToUniversalTime. A
-        // future time is clamped to now.
-        var stoppedAtUtc = request.StoppedAtUtc?.ToUniversalTime() ?? now;
+        // A supplied time without an offset is taken as UTC. A future time is clamped to now.
+        var stoppedAtUtc = request.StoppedAtUtc is { Kind: DateTimeKind.Local } local
+            ? local.ToUniversalTime()
+            : request.StoppedAtUtc ?? now;
         if (stoppedAtUtc > now)
         {
             stoppedAtUtc = now;
@@ -156,9 +157,6 @@ public class SessionsController : ControllerBase
         }
 
         session.StoppedAtUtc = DateTime.UtcNow;
-        // The stop is committed before the audit entry, so a failure in the second save leaves the
-        // session stopped with no audit row.
-        await _dbContext.SaveChangesAsync(cancellationToken);
 
         var actorId = User.FindFirstValue(ClaimTypes.NameIdentifier) ?? "unknown";
         // Falls back from email to name to user id.
