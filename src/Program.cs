@@ -4,6 +4,7 @@ using RemoteWorkerMonitoringSystem.Server.Common;
 using RemoteWorkerMonitoringSystem.Server.Data;
 using RemoteWorkerMonitoringSystem.Server.Models;
 using RemoteWorkerMonitoringSystem.Server.Services.Auth;
+using RemoteWorkerMonitoringSystem.Server.Services.Storage;
 
 var builder = WebApplication.CreateBuilder(args);
 
@@ -15,6 +16,7 @@ builder.Services.AddIdentityCore<ApplicationUser>()
 builder.Services.AddAuthentication().AddJwtBearer();
 builder.Services.AddControllers();
 builder.Services.AddScoped<ITokenService, TokenService>();
+builder.Services.AddSingleton<IScreenshotStorageService, ScreenshotStorageService>();
 
 var app = builder.Build();
 

@@ -1,4 +1,5 @@
 using System.Net.Http.Json;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -76,5 +77,15 @@ public class ApiTests : IDisposable
         Assert.Equal(409, await PostAsync("hr", url));
         var audit = _factory.Services.CreateScope().ServiceProvider.GetRequiredService<Data.ApplicationDbContext>().AuditLogs.Single();
         Assert.Equal(("hr@example.com", "session.force_stop", $"{sessionId}"), (audit.ActorEmail, audit.Action, audit.TargetId));
+    }
+
+    [Fact]
+    public async Task ScreenshotStorage_WritesDecodedBytesUnderScreenshots()
+    {
+        var storage = _factory.Services.GetRequiredService<Services.Storage.IScreenshotStorageService>();
+        var (relativePath, fileSizeBytes) = await storage.SaveBase64ImageAsync("iVBORw==", "image/png");
+        var root = _factory.Services.GetRequiredService<IWebHostEnvironment>().ContentRootPath;
+        Assert.Equal(Convert.FromBase64String("iVBORw=="), File.ReadAllBytes(Path.Combine(root, "screenshots", relativePath)));
+        Assert.Equal(4, fileSizeBytes);
     }
 }
