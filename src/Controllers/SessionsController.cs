@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using RemoteWorkerMonitoringSystem.Server.Common;
 using RemoteWorkerMonitoringSystem.Server.Data;
-using RemoteWorkerMonitoringSystem.Server.DTOs;
 using RemoteWorkerMonitoringSystem.Server.DTOs.Sessions;
 using RemoteWorkerMonitoringSystem.Server.Models;
 
